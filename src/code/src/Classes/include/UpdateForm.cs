@@ -1,0 +1,399 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.ComponentModel;
+using System.Net;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+
+namespace skinOrganiser {
+	public class UpdateForm : Form {
+		private string currentProgVersion;
+		private string currentDBVersion;
+		private string checkedVersion;
+		WebClient check;
+		private string updateURI;
+		private bool exitOnClose = false;
+		
+		private string tempDB;
+		private string compDB;
+		private string currentDB;
+		
+		private System.Windows.Forms.ProgressBar progressBar;
+		private System.Windows.Forms.Label mainLabel;
+		private System.Windows.Forms.Button closeButton;
+		private System.Windows.Forms.Button updateButton;
+		
+		private System.ComponentModel.IContainer components = null;
+		
+		public UpdateForm(int _currentVersion, bool doExe)
+		{
+			InitializeComponent();
+			exitOnClose = doExe;
+			
+			Database db = new Database();
+			System.Data.DataTable currentVersion = db.Fetch("SELECT version,updateURI FROM version");
+			currentDBVersion = currentVersion.Rows[0][0].ToString();
+			updateURI = currentVersion.Rows[0][1].ToString();
+			
+			if(!doExe)
+			{
+				// Initiate database update check
+				currentProgVersion = _currentVersion.ToString();
+				
+				check = new WebClient();
+				check.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.Progress);
+				check.DownloadStringCompleted += new DownloadStringCompletedEventHandler(this.CheckCompleted);
+				
+				Uri updateVersionCheck = new Uri(updateURI+"dbv");
+				check.DownloadStringAsync(updateVersionCheck);
+			}
+			else
+			{
+				// Initiate client update check
+				check = new WebClient();
+				check.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.Progress);
+				check.DownloadFileCompleted += new AsyncCompletedEventHandler(this.UpdateCompleted2);
+				
+				Uri updateFile = new Uri(updateURI+"exe.gz");
+				compDB = Path.GetTempPath()+"exe.gz";
+				tempDB = Path.GetTempPath()+"skinOrganiser.exe";
+				currentDB = Directory.GetCurrentDirectory().ToString() + @"\skinOrganiser.exe";
+				
+				check.DownloadFileAsync(updateFile, compDB);
+			}
+			
+		}
+		
+		// Download check completed
+		private void CheckCompleted(object sender, DownloadStringCompletedEventArgs e)
+		{
+			if((!e.Cancelled) && (e.Error == null))
+			{
+				// Set the check result
+				checkedVersion = e.Result;
+				
+				// Write the version stuff to the label
+				mainLabel.Text = "Current database version is:  "+formatVersion(currentDBVersion);
+				mainLabel.Text += "\r\n"+"Newest database version is: "+formatVersion(checkedVersion);
+				
+				// Offer the database update if necessary
+				if(int.Parse(checkedVersion) > int.Parse(currentDBVersion))
+				{
+					updateButton.Visible = true;
+				}
+				
+				
+			}
+			else
+			{
+				// Display an irritating message
+				mainLabel.Text = "Sorry, an error has occurred.";
+			}
+			
+		}
+		
+		// Progress bar stuff
+		private void Progress(object sender, DownloadProgressChangedEventArgs e)
+		{
+			progressBar.Value = e.ProgressPercentage;
+		}
+		
+		// Format version for main label
+		private string formatVersion(string version)
+		{
+			
+			string formatted = "v";
+			
+			int appendZeroes = 4 - version.Length;
+			while(appendZeroes > 0)
+			{
+				formatted += ".0";
+				appendZeroes--;
+			}
+			
+			foreach(char num in version)
+			{
+				formatted += "." + num;
+			}
+			
+			return formatted;
+			
+		}
+		
+		// Close button interaction
+		void closeButton_Click(object sender, EventArgs e)
+		{
+			// Cancel any other actions on the webclient
+			check.CancelAsync();
+			
+			// Block or close the form
+			if(exitOnClose)
+			{
+				Application.Exit();
+			}
+			else
+			{
+				DialogResult = DialogResult.Cancel;
+			}
+		}
+		
+		// Update button interaction
+		void updateButton_Click(object sender, EventArgs e)
+		{
+			// Initiate update
+			check = new WebClient();
+			check.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.Progress);
+			check.DownloadFileCompleted += new AsyncCompletedEventHandler(this.UpdateCompleted);
+			
+			Uri updateFile = new Uri(updateURI+"db.gz");
+			compDB = Path.GetTempPath()+"db.gz";
+			tempDB = Path.GetTempPath()+"so.db";
+			currentDB = Directory.GetCurrentDirectory().ToString() + @"\so.db";
+			
+			check.DownloadFileAsync(updateFile, compDB);
+			
+		}
+		
+		private void UpdateCompleted(object sender, AsyncCompletedEventArgs e)
+		{
+			if((!e.Cancelled) && (e.Error == null))
+			{
+				// Look for the update file
+				if(!File.Exists(compDB))
+				{
+					// Display an irritating message
+					mainLabel.Text = "Sorry, the update file was not found.";
+					return;
+				}
+				
+				// Try to decompress gz into sqlite3 db
+				using(GZipStream decomp = new GZipStream(new MemoryStream(File.ReadAllBytes(compDB)), CompressionMode.Decompress))
+				{
+					// Start creating the actual update file
+					byte[] buffer = new byte[4096];
+					
+					// I guess I'll stick the reads into an array
+					using(MemoryStream allReads = new MemoryStream())
+					{
+						int bytesRead;
+						
+						// Decompression time
+						do
+						{
+							bytesRead = decomp.Read(buffer, 0, 4096);
+							if(bytesRead > 0)
+							{
+								allReads.Write(buffer, 0, bytesRead);
+							}
+						}while(bytesRead>0);
+						
+						// Write the decompressed stuff as a file
+						File.WriteAllBytes(tempDB, allReads.ToArray());
+					}
+				}
+				
+				// Verify temp database integrity
+				if(!File.Exists(tempDB))
+				{
+					// Display an irritating message
+					mainLabel.Text = "Sorry, the update file was invalid.";
+					return;
+				}
+				
+				// Delete important files
+				File.Delete(compDB);
+				File.Delete(currentDB);
+				
+				// Check current DB is not present (sanity check)
+				if(File.Exists(currentDB))
+				{
+					// Display an irritating message
+					mainLabel.Text = "Sorry, the update could not be installed.";
+					return;
+				}
+					
+				// Install temp DB
+				File.Move(tempDB, currentDB);
+				
+				// Check update install
+				if(!File.Exists(currentDB))
+				{
+					// I don't even know what fate could have befallen us if this ever happened, but, it could happen I guess
+					mainLabel.Text = "Sorry, the update has failed horribly!\r\nPlease reinstall the application and alert the developer.";
+					return;
+				}
+				
+				// Inform user of successful update
+				mainLabel.Text = "Update download complete.\r\nPlease restart the application.";
+				exitOnClose = true;
+				updateButton.Visible = false;
+			}
+			else
+			{
+				// Display an irritating message
+				mainLabel.Text = "Sorry, an error has occurred.";
+			}
+		}
+		
+		private void UpdateCompleted2(object sender, AsyncCompletedEventArgs e)
+		{
+			if((!e.Cancelled) && (e.Error == null))
+			{
+				// Look for the update file
+				if(!File.Exists(compDB))
+				{
+					// Display an irritating message
+					mainLabel.Text = "Sorry, the update file was not found.";
+					return;
+				}
+				
+				// Try to decompress gz into the new executable
+				using(GZipStream decomp = new GZipStream(new MemoryStream(File.ReadAllBytes(compDB)), CompressionMode.Decompress))
+				{
+					// Start creating the actual update file
+					byte[] buffer = new byte[4096];
+					
+					// I guess I'll stick the reads into an array
+					using(MemoryStream allReads = new MemoryStream())
+					{
+						int bytesRead;
+						
+						// Decompression time
+						do
+						{
+							bytesRead = decomp.Read(buffer, 0, 4096);
+							if(bytesRead > 0)
+							{
+								allReads.Write(buffer, 0, bytesRead);
+							}
+						}while(bytesRead>0);
+						
+						// Write the decompressed stuff as a file
+						File.WriteAllBytes(tempDB, allReads.ToArray());
+					}
+				}
+				
+				// Verify temp file exists
+				if(!File.Exists(tempDB))
+				{
+					// Display an irritating message
+					mainLabel.Text = "Sorry, the update file was invalid.";
+					return;
+				}
+				
+				// Delete important files
+				File.Delete(compDB);
+				
+				// Move exe to old version
+				string newDB = Directory.GetCurrentDirectory().ToString() + @"\skinOrganiser.exe.old";
+				File.Delete(newDB);
+				File.Move(currentDB, newDB);
+				
+				// Check current exe is not present (sanity check)
+				if(File.Exists(currentDB))
+				{
+					// Display an irritating message
+					mainLabel.Text = "Sorry, the update could not be installed.";
+					return;
+				}
+					
+				// Install new exe
+				File.Move(tempDB, currentDB);
+				
+				// Check update install
+				if(!File.Exists(currentDB))
+				{
+					// I don't even know what fate could have befallen us if this ever happened, but, it could happen I guess
+					mainLabel.Text = "Sorry, the update has failed horribly!\r\nPlease reinstall the application and alert the developer.";
+					return;
+				}
+				
+				// Inform user of successful update
+				mainLabel.Text = "Update download complete.\r\nPlease restart the application.";
+				exitOnClose = true;
+				updateButton.Visible = false;
+			}
+			else
+			{
+				// Display an irritating message
+				mainLabel.Text = "Sorry, an error has occurred.";
+			}
+		}
+		
+		protected override void Dispose(bool disposing)
+		{
+			if(disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+		
+		private void InitializeComponent()
+		{
+			this.progressBar = new System.Windows.Forms.ProgressBar();
+			this.mainLabel = new System.Windows.Forms.Label();
+			this.closeButton = new System.Windows.Forms.Button();
+			this.updateButton = new System.Windows.Forms.Button();
+			this.SuspendLayout();
+			// 
+			// progressBar
+			// 
+			this.progressBar.Location = new System.Drawing.Point(13, 13);
+			this.progressBar.Name = "progressBar";
+			this.progressBar.Size = new System.Drawing.Size(267, 23);
+			this.progressBar.TabIndex = 0;
+			// 
+			// mainLabel
+			// 
+			this.mainLabel.AutoSize = true;
+			this.mainLabel.Location = new System.Drawing.Point(12, 39);
+			this.mainLabel.Name = "mainLabel";
+			this.mainLabel.Size = new System.Drawing.Size(117, 13);
+			this.mainLabel.TabIndex = 1;
+			this.mainLabel.Text = "Checking for updates...";
+			// 
+			// closeButton
+			// 
+			this.closeButton.Location = new System.Drawing.Point(205, 80);
+			this.closeButton.Name = "closeButton";
+			this.closeButton.Size = new System.Drawing.Size(75, 23);
+			this.closeButton.TabIndex = 2;
+			this.closeButton.Text = "Close";
+			this.closeButton.UseVisualStyleBackColor = true;
+			this.closeButton.Click += new System.EventHandler(this.closeButton_Click);
+			// 
+			// updateButton
+			// 
+			this.updateButton.Location = new System.Drawing.Point(13, 80);
+			this.updateButton.Name = "updateButton";
+			this.updateButton.Size = new System.Drawing.Size(75, 23);
+			this.updateButton.TabIndex = 3;
+			this.updateButton.Text = "Update";
+			this.updateButton.UseVisualStyleBackColor = true;
+			this.updateButton.Visible = false;
+			this.updateButton.Click += new System.EventHandler(this.updateButton_Click);
+			// 
+			// UpdateForm
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(292, 115);
+			this.ControlBox = false;
+			this.Controls.Add(this.updateButton);
+			this.Controls.Add(this.closeButton);
+			this.Controls.Add(this.mainLabel);
+			this.Controls.Add(this.progressBar);
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "UpdateForm";
+			this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+			this.Text = "Update";
+			this.TopMost = true;
+			this.ResumeLayout(false);
+			this.PerformLayout();
+
+		}
+	}
+}
