@@ -852,7 +852,7 @@ namespace skinOrganiser
 			categorySelector.ValueMember = "ID";
 			categorySelector.DisplayMember = "name";
 
-			DataTable cars = getCars((long)categorySelector.SelectedIndex);
+			DataTable cars = getCars((long)categorySelector.SelectedValue);
 			
 			carSelector.ValueMember = "ID";
 			carSelector.DisplayMember = "name";
