@@ -372,7 +372,7 @@ namespace skinOrganiser
 			Hashtable allDirs = new Hashtable();
 			for(int i = 0; i < dirs.Length; i++)
 			{
-				allDirs.Add(i, dirs[i].ToString());
+				allDirs.Add(i, dirs[i].Name);
 			}
 			
 			return allDirs;
@@ -398,7 +398,7 @@ namespace skinOrganiser
 			
 			for(int i = 0; i < rgFiles.Length; i++)
 			{
-				if(rgFiles[i].ToString() == aboutString)
+				if(rgFiles[i].Name == aboutString)
 				{
 					foundString = true;
 					break;
@@ -406,7 +406,7 @@ namespace skinOrganiser
 			}
 			
 			if(!foundString)
-				aboutString = rgFiles[0].ToString();
+				aboutString = rgFiles[0].Name;
 			
 			string fullString = Environment.CurrentDirectory + @"\Skins\" + carFolder + @"\" + skinFolder + @"\" + aboutString;
 			
@@ -450,7 +450,7 @@ namespace skinOrganiser
 			
 			for(int i = 0; i < rgFiles.Length; i++)
 			{
-				if(rgFiles[i].ToString() == fileString)
+				if(rgFiles[i].Name == fileString)
 				{
 					foundFile = true;
 					break;
@@ -458,7 +458,7 @@ namespace skinOrganiser
 			}
 			
 			if(!foundFile)
-				fileString = rgFiles[0].ToString();
+				fileString = rgFiles[0].Name;
 			
 			return path + @"\" + fileString;
 		}
@@ -636,7 +636,7 @@ namespace skinOrganiser
 					
 					for(int i = 0; i < dirs.Length; i++)
 					{
-						string path = oldCarDir + @"\" + dirs[i].ToString() + @"\";
+						string path = oldCarDir + @"\" + dirs[i].Name + @"\";
 						
 						if(System.IO.Directory.Exists(path))
 						{
