@@ -138,6 +138,33 @@ namespace skinOrganiser.Tests
 			return combo.Items.Cast<object>().Select(i => combo.GetItemText(i)).ToArray();
 		}
 
+		// Chooses a category, a car and a skin in the form's lists, as a user would
+		public void Select(string category, string car, string skin)
+		{
+			ComboBox categories = Control<ComboBox>("categorySelector");
+			categories.SelectedIndex = Array.IndexOf(Items("categorySelector"), category);
+			ComboBox cars = Control<ComboBox>("carSelector");
+			cars.SelectedIndex = Array.IndexOf(Items("carSelector"), car);
+			Control<ListBox>("skinList").SelectedItem = skin;
+		}
+
+		// Picks an item of the skin list's context menu
+		public void Menu(string text)
+		{
+			Control<ListBox>("skinList").ContextMenu.MenuItems.Cast<MenuItem>().Single(i => i.Text == text).PerformClick();
+		}
+
+		// A mouse click on a control of a form
+		public void Click(Form form, Control control)
+		{
+			typeof(Control).GetMethod("InvokeOnClick", Hidden).Invoke(form, new object[] { control, EventArgs.Empty });
+		}
+
+		public string Livery(string name)
+		{
+			return File.ReadAllText(Path.Combine(Game, "Vehicles", "Textures", "CustomLiveries", name));
+		}
+
 		public void Dispose()
 		{
 			Environment.CurrentDirectory = Path.GetTempPath();
