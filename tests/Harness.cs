@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -43,9 +44,9 @@ namespace skinOrganiser.Tests
 			Environment.CurrentDirectory = Dir;
 		}
 
-		public void Sql(string sql)
+		public void Sql(string sql, string database = "so.db")
 		{
-			Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", "so.db") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardInput = true });
+			Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", database) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardInput = true });
 			sqlite.StandardInput.Write(sql);
 			sqlite.StandardInput.Close();
 			sqlite.WaitForExit();
@@ -74,6 +75,11 @@ namespace skinOrganiser.Tests
 			Exception error = null;
 			Thread ui = new Thread(() =>
 			{
+				// Mono's WindowsFormsSynchronizationContext posts through one control, made on the first UI thread: make it on this one
+				RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
+				Control invoker = new Control();
+				invoker.CreateControl();
+				typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, invoker);
 				HashSet<Form> done = new HashSet<Form>();
 				System.Windows.Forms.Timer user = new System.Windows.Forms.Timer();
 				user.Interval = 50;

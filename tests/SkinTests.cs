@@ -1,9 +1,11 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -53,15 +55,30 @@ namespace skinOrganiser.Tests
 					RichTextBox author = app.Control<RichTextBox>("authorBox");
 					RichTextBox description = app.Control<RichTextBox>("descriptionBox");
 					PictureBox preview = app.Control<PictureBox>("preview");
+					// Mono's PictureBox refuses a new ImageLocation while it still loads the last one: wait for it, as a user's clicks do
+					bool loaded = false;
+					preview.LoadCompleted += delegate { loaded = true; };
+					Action waitForPreview = () =>
+					{
+						for(int wait = 0; !loaded && wait < 500; wait++)
+						{
+							Application.DoEvents();
+							Thread.Sleep(10);
+						}
+						Assert.True(loaded);
+						loaded = false;
+					};
 					Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, app.Control<ListBox>("skinList").Items.Cast<string>().OrderBy(n => n));
 
 					app.Select("GT3", "Audi R8 LMS Ultra", "Alpha");
 					Assert.Equal(new[] { "Jane Doe", "Blue flames" }, new[] { author.Text, description.Text });
 					Assert.EndsWith(@"\Alpha\preview.jpg", preview.ImageLocation);
+					waitForPreview();
 
 					app.Select("GT3", "Audi R8 LMS Ultra", "Beta");
 					Assert.Equal(new[] { "Sam", "Red" }, new[] { author.Text, description.Text });
 					Assert.EndsWith(@"\Beta\b.jpg", preview.ImageLocation);
+					waitForPreview();
 
 					app.Select("GT3", "Audi R8 LMS Ultra", "Gamma");
 					Assert.Equal(new[] { "Unknown", "Unknown" }, new[] { author.Text, description.Text });
