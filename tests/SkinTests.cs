@@ -142,7 +142,7 @@ namespace skinOrganiser.Tests
 					app.Select("GT3", "Audi R8 LMS Ultra", "PlayerOnly");
 					app.Control<Button>("installButton").PerformClick();
 					Assert.Equal(new[] { "second player", defaultAI }, new[] { app.Livery(Player), app.Livery(AI) });
-					Assert.False(File.Exists(Path.Combine(app.Game, "Vehicles/Textures/CustomLiveries/AUDI_R8_LMS_ULTRA_LIVERY_SPARE.dds")));
+					Assert.False(File.Exists(app.At("pCARS/Vehicles/Textures/CustomLiveries/AUDI_R8_LMS_ULTRA_LIVERY_SPARE.dds")));
 				});
 				Assert.Contains("Installed 2 new files.", app.Messages);
 				Assert.Contains(app.Messages, m => m.StartsWith("There is no original file named ") && m.EndsWith("AUDI_R8_LMS_ULTRA_LIVERY_SPARE.dds - please verify the name."));

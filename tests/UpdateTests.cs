@@ -119,6 +119,7 @@ namespace skinOrganiser.Tests
 		{
 			using(Harness app = new Harness())
 			{
+				// A port that a server had and has given up: nothing answers there
 				using(Server server = new Server(new Dictionary<string, byte[]>()))
 				{
 					app.Sql("UPDATE version SET updateURI = '" + server.URI + "';");
