@@ -53,6 +53,16 @@ namespace skinOrganiser.Tests
 				Assert.Equal("red new", app.Read("Skins/Audi R8 LMS Ultra/Red/AUDI_R8_LMS_ULTRA_LIVERY_PLAYER.dds"));
 				Assert.StartsWith("Renamed 2 livery files.", report);
 				Assert.Contains(@"Red\R8_LMS_LIVERY_PLAYER.dds", report);
+
+				// A database that can't be read stops the start with its error, not with the renames skipped
+				app.Sql("DROP TABLE renames;");
+				string error = null;
+				app.Run(() =>
+				{
+					Application.ThreadException += (sender, e) => error = e.Exception.Message;
+					app.Start();
+				});
+				Assert.Contains("no such table: renames", error);
 			}
 		}
 

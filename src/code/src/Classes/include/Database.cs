@@ -38,6 +38,7 @@ namespace skinOrganiser {
             }
             catch
             {
+                throw;
             }
 
             return dTable;
