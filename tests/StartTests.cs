@@ -54,7 +54,7 @@ namespace skinOrganiser.Tests
 				Assert.StartsWith("Renamed 2 livery files.", report);
 				Assert.Contains(@"Red\R8_LMS_LIVERY_PLAYER.dds", report);
 
-				// A database that can't be read stops the start with its error, not with the renames skipped
+				// A query that fails stops the start with its error instead of skipping the renames
 				app.Sql("DROP TABLE renames;");
 				string error = null;
 				app.Run(() =>
