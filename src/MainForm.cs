@@ -726,17 +726,16 @@ namespace skinOrganiser
 
 		bool versionCheck()
 		{
-			if(System.IO.File.Exists(System.IO.Directory.GetCurrentDirectory().ToString() + "\\skinOrganiser.exe.old"))
+			if(System.IO.File.Exists(System.IO.Directory.GetCurrentDirectory() + "\\skinOrganiser.exe.old"))
 			{
-				System.IO.File.Delete(System.IO.Directory.GetCurrentDirectory().ToString() + "\\skinOrganiser.exe.old");
+				System.IO.File.Delete(System.IO.Directory.GetCurrentDirectory() + "\\skinOrganiser.exe.old");
 				MessageBox.Show("Update complete.", "Success");
 			}
 
 			Database db = new Database();
 			DataTable current = db.Fetch("SELECT requiresExe FROM version");
-			string temp = new string(current.Rows[0][0].ToString().ToCharArray());
 			
-			if(int.Parse(temp) > currentVersion)
+			if(int.Parse(current.Rows[0][0].ToString()) > currentVersion)
 			{
 				MessageBox.Show("This executable version is outdated. The program will now autoupdate.", "Error");
 				UpdateForm updater = new UpdateForm(currentVersion, true);
@@ -1108,7 +1107,7 @@ namespace skinOrganiser
 							    {
 							    	do
 							        {
-							        	asize = sinput.Read(tempLarge, 0, 4096);
+							        	asize = sinput.Read(tempLarge, 0, tempLarge.Length);
 							            if (asize > 0)
 							                output.Write(tempLarge, 0, asize);
 							        } while (asize > 0);
@@ -1403,7 +1402,7 @@ namespace skinOrganiser
 						    {
 						    	do
 						        {
-						        	asize = sinput.Read(tempLarge, 0, 4096);
+						        	asize = sinput.Read(tempLarge, 0, tempLarge.Length);
 						            if (asize > 0)
 						                output.Write(tempLarge, 0, asize);
 						        } while (asize > 0);

@@ -58,7 +58,7 @@ namespace skinOrganiser {
 				Uri updateFile = new Uri(updateURI+"exe.gz");
 				compDB = Path.GetTempPath()+"exe.gz";
 				tempDB = Path.GetTempPath()+"skinOrganiser.exe";
-				currentDB = Directory.GetCurrentDirectory().ToString() + @"\skinOrganiser.exe";
+				currentDB = Directory.GetCurrentDirectory() + @"\skinOrganiser.exe";
 				
 				check.DownloadFileAsync(updateFile, compDB);
 			}
@@ -149,7 +149,7 @@ namespace skinOrganiser {
 			Uri updateFile = new Uri(updateURI+"db.gz");
 			compDB = Path.GetTempPath()+"db.gz";
 			tempDB = Path.GetTempPath()+"so.db";
-			currentDB = Directory.GetCurrentDirectory().ToString() + @"\so.db";
+			currentDB = Directory.GetCurrentDirectory() + @"\so.db";
 			
 			check.DownloadFileAsync(updateFile, compDB);
 			
@@ -181,7 +181,7 @@ namespace skinOrganiser {
 						// Decompression time
 						do
 						{
-							bytesRead = decomp.Read(buffer, 0, 4096);
+							bytesRead = decomp.Read(buffer, 0, buffer.Length);
 							if(bytesRead > 0)
 							{
 								allReads.Write(buffer, 0, bytesRead);
@@ -262,7 +262,7 @@ namespace skinOrganiser {
 						// Decompression time
 						do
 						{
-							bytesRead = decomp.Read(buffer, 0, 4096);
+							bytesRead = decomp.Read(buffer, 0, buffer.Length);
 							if(bytesRead > 0)
 							{
 								allReads.Write(buffer, 0, bytesRead);
@@ -286,7 +286,7 @@ namespace skinOrganiser {
 				File.Delete(compDB);
 				
 				// Move exe to old version
-				string newDB = Directory.GetCurrentDirectory().ToString() + @"\skinOrganiser.exe.old";
+				string newDB = Directory.GetCurrentDirectory() + @"\skinOrganiser.exe.old";
 				File.Delete(newDB);
 				File.Move(currentDB, newDB);
 				
