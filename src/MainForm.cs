@@ -749,28 +749,28 @@ namespace skinOrganiser
 
 		bool checkPermissions()
 		{
-			string word = build.Location() + @"\Vehicles\Textures\CustomLiveries\";
+			string vehicleLiveries = build.Location() + @"\Vehicles\Textures\CustomLiveries\";
 			
-			if(!Directory.Exists(word))
+			if(!Directory.Exists(vehicleLiveries))
 			{
 				MessageBox.Show("Cannot find CustomLiveries directory, aborting.", "Error");
 				Application.Exit();
 				return false;
 			}
 			
-			string character = build.Location() + @"\Characters\Textures\CustomLiveries\";
+			string characterLiveries = build.Location() + @"\Characters\Textures\CustomLiveries\";
 			
-			if(!Directory.Exists(character))
+			if(!Directory.Exists(characterLiveries))
 			{
 				MessageBox.Show("Cannot find character CustomLiveries directory, aborting.", "Error");
 				Application.Exit();
 				return false;
 			}
 			
-			string[] filters = Directory.GetFiles(word, "*.dds");
+			string[] vehicleFiles = Directory.GetFiles(vehicleLiveries, "*.dds");
 			int count = 0;
 			
-			foreach(string file in filters)
+			foreach(string file in vehicleFiles)
 			{
 				if ((File.GetAttributes(file) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 				{
@@ -779,9 +779,9 @@ namespace skinOrganiser
 				}
 			}
 			
-			string[] filters2 = Directory.GetFiles(character, "*.dds");
+			string[] characterFiles = Directory.GetFiles(characterLiveries, "*.dds");
 			
-			foreach(string file in filters2)
+			foreach(string file in characterFiles)
 			{
 				if ((File.GetAttributes(file) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 				{
@@ -806,10 +806,10 @@ namespace skinOrganiser
 					return false;
 				}
 				
-				string[] filters3 = Directory.GetFiles(defaultsDir, "*.dds");
+				string[] backupFiles = Directory.GetFiles(defaultsDir, "*.dds");
 				count = 0;
 				
-				foreach(string file in filters3)
+				foreach(string file in backupFiles)
 				{
 					if((File.GetAttributes(file) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 					{
@@ -844,8 +844,8 @@ namespace skinOrganiser
 			}
 
 			DataTable cats = getCategories();
-			object[] nums = new object[] {99, "Clothing"};
-			cats.LoadDataRow(nums, true);
+			object[] clothingCategory = new object[] {99, "Clothing"};
+			cats.LoadDataRow(clothingCategory, true);
 			
 			categorySelector.DataSource = cats;
 			categorySelector.ValueMember = "ID";
@@ -1035,37 +1035,37 @@ namespace skinOrganiser
 			if(Directory.Exists(fromPath) && Directory.Exists(toPath))
 			{
 				int countRestored = 0;				
-				string ddsNameTest = current[1].ToString();
+				string ddsName = current[1].ToString();
 				
 				string[] filePaths;
 				
 				if(!aiOnly)
 				{
-					string[] toRestore = Directory.GetFiles(toPath, ddsNameTest + "*.dds");
+					string[] toRestore = Directory.GetFiles(toPath, ddsName + "*.dds");
 					
-					foreach(string copyError in toRestore)
+					foreach(string installedFile in toRestore)
 					{
-						string copySource = copyError.Replace(toPath, defaultsPath);
+						string copySource = installedFile.Replace(toPath, defaultsPath);
 						
 						if(!File.Exists(copySource))
 						{
-							MessageBox.Show( "Could not find backup of file " + copyError.Replace(toPath, "") + " to restore, keeping current file.","Warning");
+							MessageBox.Show( "Could not find backup of file " + installedFile.Replace(toPath, "") + " to restore, keeping current file.","Warning");
 							continue;
 						}
 						
-						File.Copy(copySource, copyError, true );
+						File.Copy(copySource, installedFile, true );
 						countRestored++;
 					}
 					
-					filePaths = Directory.GetFiles(fromPath, ddsNameTest+"*.dds");
+					filePaths = Directory.GetFiles(fromPath, ddsName+"*.dds");
 				}
 				else
 				{
-					filePaths = Directory.GetFiles(fromPath, ddsNameTest + "_LIVERY_AI.dds");
+					filePaths = Directory.GetFiles(fromPath, ddsName + "_LIVERY_AI.dds");
 					
 					if(filePaths.Length == 0)
 					{
-						filePaths = Directory.GetFiles(fromPath, ddsNameTest + "_LIVERY_PLAYER.dds");
+						filePaths = Directory.GetFiles(fromPath, ddsName + "_LIVERY_PLAYER.dds");
 					}
 				}
 
@@ -1077,40 +1077,40 @@ namespace skinOrganiser
 					
 					if(!aiOnly)
 					{
-						compressedFilePaths = Directory.GetFiles(fromPath, ddsNameTest+"*.dds.gz");
+						compressedFilePaths = Directory.GetFiles(fromPath, ddsName+"*.dds.gz");
 					}
 					else
 					{
-						compressedFilePaths = Directory.GetFiles(fromPath, ddsNameTest + "_LIVERY_AI.dds.gz");
+						compressedFilePaths = Directory.GetFiles(fromPath, ddsName + "_LIVERY_AI.dds.gz");
 						
 						if(compressedFilePaths.Length == 0)
 						{
-							compressedFilePaths = Directory.GetFiles(fromPath, ddsNameTest + "_LIVERY_PLAYER.dds.gz");
+							compressedFilePaths = Directory.GetFiles(fromPath, ddsName + "_LIVERY_PLAYER.dds.gz");
 						}
 					}
 					
 					if(compressedFilePaths.Length != 0)
 					{
 						
-						foreach( string current2 in compressedFilePaths )
+						foreach( string compressedFile in compressedFilePaths )
 						{
 							//remove the gz bit for temp files
-							string destFile = current2.Remove(current2.Length - 3);
+							string destFile = compressedFile.Remove(compressedFile.Length - 3);
 							destFile = destFile.Replace(fromPath, System.IO.Path.GetTempPath());
 
-							using(GZipStream sinput = new GZipStream(new MemoryStream(System.IO.File.ReadAllBytes(current2)), CompressionMode.Decompress))
+							using(GZipStream decomp = new GZipStream(new MemoryStream(System.IO.File.ReadAllBytes(compressedFile)), CompressionMode.Decompress))
 							{
-							    byte[] tempLarge = new byte[4096];
-							    int asize;
+							    byte[] buffer = new byte[4096];
+							    int bytesRead;
 							    
 							    using(MemoryStream output = new MemoryStream())
 							    {
 							    	do
 							        {
-							        	asize = sinput.Read(tempLarge, 0, tempLarge.Length);
-							            if (asize > 0)
-							                output.Write(tempLarge, 0, asize);
-							        } while (asize > 0);
+							        	bytesRead = decomp.Read(buffer, 0, buffer.Length);
+							            if (bytesRead > 0)
+							                output.Write(buffer, 0, bytesRead);
+							        } while (bytesRead > 0);
 							        
 								    System.IO.File.WriteAllBytes(destFile, output.ToArray());
 							    }
@@ -1138,9 +1138,9 @@ namespace skinOrganiser
 					}
 				}
 
-				foreach( string current2 in filePaths )
+				foreach( string skinFile in filePaths )
 				{
-					string newFile = current2.Replace(fromPath, toPath);
+					string newFile = skinFile.Replace(fromPath, toPath);
 					
 					if(aiOnly)
 					{
@@ -1149,11 +1149,11 @@ namespace skinOrganiser
 
 					if(!File.Exists(newFile))
 					{
-						MessageBox.Show( "There is no original file named " + current2.Replace(fromPath, "") + " - please verify the name.", "Warning");
+						MessageBox.Show( "There is no original file named " + skinFile.Replace(fromPath, "") + " - please verify the name.", "Warning");
 						continue;
 					}
 
-					System.IO.File.Copy(current2, newFile, true);
+					System.IO.File.Copy(skinFile, newFile, true);
 					count++;
 				}
 				
@@ -1352,33 +1352,33 @@ namespace skinOrganiser
 				
 				if(compress)
 				{
-					foreach( string current2 in filePaths )
+					foreach( string skinFile in filePaths )
 					{
 						//for temp files
-						string destFile = current2 + ".gz";
+						string destFile = skinFile + ".gz";
 						destFile = destFile.Replace(selectedFolder, System.IO.Path.GetTempPath());
 						
-					    using(FileStream input = new FileStream(current2, FileMode.Open))
+					    using(FileStream input = new FileStream(skinFile, FileMode.Open))
 					    {
-					        byte[] tempLarge = new byte[input.Length];
+					        byte[] buffer = new byte[input.Length];
 
-					        input.Read(tempLarge, 0, (int) input.Length);
+					        input.Read(buffer, 0, buffer.Length);
 
 					        using (MemoryStream output = new MemoryStream())
 					        {
 					            using (GZipStream gzip = new GZipStream(output, CompressionMode.Compress, true))
 					            {
-					                gzip.Write(tempLarge, 0, tempLarge.Length);
+					                gzip.Write(buffer, 0, buffer.Length);
 					            }
 					            System.IO.File.WriteAllBytes(destFile, output.ToArray());
 					        }
 					    }
 						
 						
-						string filename = current2 + ".gz";
+						string filename = skinFile + ".gz";
 						File.Copy(destFile, filename, false);
 						File.Delete(destFile);
-						File.Delete(current2);
+						File.Delete(skinFile);
 						
 						count++;
 					}
@@ -1387,35 +1387,35 @@ namespace skinOrganiser
 				}
 				else
 				{
-					foreach( string current2 in compressedFilePaths )
+					foreach( string compressedFile in compressedFilePaths )
 					{
 						//remove the gz bit for temp files
-						string destFile = current2.Remove(current2.Length - 3);
+						string destFile = compressedFile.Remove(compressedFile.Length - 3);
 						destFile = destFile.Replace(selectedFolder, System.IO.Path.GetTempPath());
 
-						using(GZipStream sinput = new GZipStream(new MemoryStream(System.IO.File.ReadAllBytes(current2)), CompressionMode.Decompress))
+						using(GZipStream decomp = new GZipStream(new MemoryStream(System.IO.File.ReadAllBytes(compressedFile)), CompressionMode.Decompress))
 						{
-						    byte[] tempLarge = new byte[4096];
-						    int asize;
+						    byte[] buffer = new byte[4096];
+						    int bytesRead;
 						    
 						    using(MemoryStream output = new MemoryStream())
 						    {
 						    	do
 						        {
-						        	asize = sinput.Read(tempLarge, 0, tempLarge.Length);
-						            if (asize > 0)
-						                output.Write(tempLarge, 0, asize);
-						        } while (asize > 0);
+						        	bytesRead = decomp.Read(buffer, 0, buffer.Length);
+						            if (bytesRead > 0)
+						                output.Write(buffer, 0, bytesRead);
+						        } while (bytesRead > 0);
 						        
 							    System.IO.File.WriteAllBytes(destFile, output.ToArray());
 						    }
 						}
 						
 						
-						string filename = current2.Remove(current2.Length - 3);
+						string filename = compressedFile.Remove(compressedFile.Length - 3);
 						File.Copy(destFile, filename, false);
 						File.Delete(destFile);
-						File.Delete(current2);
+						File.Delete(compressedFile);
 						
 						count++;
 					}
