@@ -15,9 +15,9 @@ namespace skinOrganiser {
 		private string updateURI;
 		private bool exitOnClose = false;
 		
-		private string tempDB;
-		private string compDB;
-		private string currentDB;
+		private string tempFile;
+		private string compressedFile;
+		private string currentFile;
 		
 		private System.Windows.Forms.ProgressBar progressBar;
 		private System.Windows.Forms.Label mainLabel;
@@ -26,20 +26,20 @@ namespace skinOrganiser {
 		
 		private System.ComponentModel.IContainer components = null;
 		
-		public UpdateForm(int _currentVersion, bool doExe)
+		public UpdateForm(int currentVersion, bool doExe)
 		{
 			InitializeComponent();
 			exitOnClose = doExe;
 			
 			Database db = new Database();
-			System.Data.DataTable currentVersion = db.Fetch("SELECT version,updateURI FROM version");
-			currentDBVersion = currentVersion.Rows[0][0].ToString();
-			updateURI = currentVersion.Rows[0][1].ToString();
+			System.Data.DataTable versionTable = db.Fetch("SELECT version,updateURI FROM version");
+			currentDBVersion = versionTable.Rows[0][0].ToString();
+			updateURI = versionTable.Rows[0][1].ToString();
 			
 			if(!doExe)
 			{
 				// Initiate database update check
-				currentProgVersion = _currentVersion.ToString();
+				currentProgVersion = currentVersion.ToString();
 				
 				check = new WebClient();
 				check.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.Progress);
@@ -53,14 +53,14 @@ namespace skinOrganiser {
 				// Initiate client update check
 				check = new WebClient();
 				check.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.Progress);
-				check.DownloadFileCompleted += new AsyncCompletedEventHandler(this.UpdateCompleted2);
+				check.DownloadFileCompleted += new AsyncCompletedEventHandler(this.ExeUpdateCompleted);
 				
 				Uri updateFile = new Uri(updateURI+"exe.gz");
-				compDB = Path.GetTempPath()+"exe.gz";
-				tempDB = Path.GetTempPath()+"skinOrganiser.exe";
-				currentDB = Directory.GetCurrentDirectory() + @"\skinOrganiser.exe";
+				compressedFile = Path.GetTempPath()+"exe.gz";
+				tempFile = Path.GetTempPath()+"skinOrganiser.exe";
+				currentFile = Directory.GetCurrentDirectory() + @"\skinOrganiser.exe";
 				
-				check.DownloadFileAsync(updateFile, compDB);
+				check.DownloadFileAsync(updateFile, compressedFile);
 			}
 			
 		}
@@ -147,11 +147,11 @@ namespace skinOrganiser {
 			check.DownloadFileCompleted += new AsyncCompletedEventHandler(this.UpdateCompleted);
 			
 			Uri updateFile = new Uri(updateURI+"db.gz");
-			compDB = Path.GetTempPath()+"db.gz";
-			tempDB = Path.GetTempPath()+"so.db";
-			currentDB = Directory.GetCurrentDirectory() + @"\so.db";
+			compressedFile = Path.GetTempPath()+"db.gz";
+			tempFile = Path.GetTempPath()+"so.db";
+			currentFile = Directory.GetCurrentDirectory() + @"\so.db";
 			
-			check.DownloadFileAsync(updateFile, compDB);
+			check.DownloadFileAsync(updateFile, compressedFile);
 			
 		}
 		
@@ -160,7 +160,7 @@ namespace skinOrganiser {
 			if((!e.Cancelled) && (e.Error == null))
 			{
 				// Look for the update file
-				if(!File.Exists(compDB))
+				if(!File.Exists(compressedFile))
 				{
 					// Display an irritating message
 					mainLabel.Text = "Sorry, the update file was not found.";
@@ -168,7 +168,7 @@ namespace skinOrganiser {
 				}
 				
 				// Try to decompress gz into sqlite3 db
-				using(GZipStream decomp = new GZipStream(new MemoryStream(File.ReadAllBytes(compDB)), CompressionMode.Decompress))
+				using(GZipStream decomp = new GZipStream(new MemoryStream(File.ReadAllBytes(compressedFile)), CompressionMode.Decompress))
 				{
 					// Start creating the actual update file
 					byte[] buffer = new byte[4096];
@@ -189,12 +189,12 @@ namespace skinOrganiser {
 						}while(bytesRead>0);
 						
 						// Write the decompressed stuff as a file
-						File.WriteAllBytes(tempDB, allReads.ToArray());
+						File.WriteAllBytes(tempFile, allReads.ToArray());
 					}
 				}
 				
 				// Verify temp database integrity
-				if(!File.Exists(tempDB))
+				if(!File.Exists(tempFile))
 				{
 					// Display an irritating message
 					mainLabel.Text = "Sorry, the update file was invalid.";
@@ -202,11 +202,11 @@ namespace skinOrganiser {
 				}
 				
 				// Delete important files
-				File.Delete(compDB);
-				File.Delete(currentDB);
+				File.Delete(compressedFile);
+				File.Delete(currentFile);
 				
 				// Check current DB is not present (sanity check)
-				if(File.Exists(currentDB))
+				if(File.Exists(currentFile))
 				{
 					// Display an irritating message
 					mainLabel.Text = "Sorry, the update could not be installed.";
@@ -214,10 +214,10 @@ namespace skinOrganiser {
 				}
 					
 				// Install temp DB
-				File.Move(tempDB, currentDB);
+				File.Move(tempFile, currentFile);
 				
 				// Check update install
-				if(!File.Exists(currentDB))
+				if(!File.Exists(currentFile))
 				{
 					// I don't even know what fate could have befallen us if this ever happened, but, it could happen I guess
 					mainLabel.Text = "Sorry, the update has failed horribly!\r\nPlease reinstall the application and alert the developer.";
@@ -236,12 +236,12 @@ namespace skinOrganiser {
 			}
 		}
 		
-		private void UpdateCompleted2(object sender, AsyncCompletedEventArgs e)
+		private void ExeUpdateCompleted(object sender, AsyncCompletedEventArgs e)
 		{
 			if((!e.Cancelled) && (e.Error == null))
 			{
 				// Look for the update file
-				if(!File.Exists(compDB))
+				if(!File.Exists(compressedFile))
 				{
 					// Display an irritating message
 					mainLabel.Text = "Sorry, the update file was not found.";
@@ -249,7 +249,7 @@ namespace skinOrganiser {
 				}
 				
 				// Try to decompress gz into the new executable
-				using(GZipStream decomp = new GZipStream(new MemoryStream(File.ReadAllBytes(compDB)), CompressionMode.Decompress))
+				using(GZipStream decomp = new GZipStream(new MemoryStream(File.ReadAllBytes(compressedFile)), CompressionMode.Decompress))
 				{
 					// Start creating the actual update file
 					byte[] buffer = new byte[4096];
@@ -270,12 +270,12 @@ namespace skinOrganiser {
 						}while(bytesRead>0);
 						
 						// Write the decompressed stuff as a file
-						File.WriteAllBytes(tempDB, allReads.ToArray());
+						File.WriteAllBytes(tempFile, allReads.ToArray());
 					}
 				}
 				
 				// Verify temp file exists
-				if(!File.Exists(tempDB))
+				if(!File.Exists(tempFile))
 				{
 					// Display an irritating message
 					mainLabel.Text = "Sorry, the update file was invalid.";
@@ -283,15 +283,15 @@ namespace skinOrganiser {
 				}
 				
 				// Delete important files
-				File.Delete(compDB);
+				File.Delete(compressedFile);
 				
 				// Move exe to old version
-				string newDB = Directory.GetCurrentDirectory() + @"\skinOrganiser.exe.old";
-				File.Delete(newDB);
-				File.Move(currentDB, newDB);
+				string oldExe = Directory.GetCurrentDirectory() + @"\skinOrganiser.exe.old";
+				File.Delete(oldExe);
+				File.Move(currentFile, oldExe);
 				
 				// Check current exe is not present (sanity check)
-				if(File.Exists(currentDB))
+				if(File.Exists(currentFile))
 				{
 					// Display an irritating message
 					mainLabel.Text = "Sorry, the update could not be installed.";
@@ -299,10 +299,10 @@ namespace skinOrganiser {
 				}
 					
 				// Install new exe
-				File.Move(tempDB, currentDB);
+				File.Move(tempFile, currentFile);
 				
 				// Check update install
-				if(!File.Exists(currentDB))
+				if(!File.Exists(currentFile))
 				{
 					// I don't even know what fate could have befallen us if this ever happened, but, it could happen I guess
 					mainLabel.Text = "Sorry, the update has failed horribly!\r\nPlease reinstall the application and alert the developer.";
