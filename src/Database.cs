@@ -21,25 +21,17 @@ namespace skinOrganiser {
         {
             DataTable dTable = new DataTable();
 
-            try
-            {
+            SQLiteConnection sqlCon = this.Connect();
+            sqlCon.Open();
 
-                SQLiteConnection sqlCon = this.Connect();
-                sqlCon.Open();
+            SQLiteCommand sqlComm = new SQLiteCommand(sqlCon);
+            sqlComm.CommandText = sql;
 
-                SQLiteCommand sqlComm = new SQLiteCommand(sqlCon);
-                sqlComm.CommandText = sql;
+            SQLiteDataReader sqlReader = sqlComm.ExecuteReader();
+            dTable.Load(sqlReader);
 
-                SQLiteDataReader sqlReader = sqlComm.ExecuteReader();
-                dTable.Load(sqlReader);
-
-                sqlReader.Close();
-                sqlCon.Close();
-            }
-            catch
-            {
-                throw;
-            }
+            sqlReader.Close();
+            sqlCon.Close();
 
             return dTable;
         }
